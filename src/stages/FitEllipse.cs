@@ -1,0 +1,160 @@
+using System;
+using OpenCvSharp;
+using Global;
+using DataTypes;
+using Utils;
+using DataTypes.Enums;
+using System.Collections.Generic;
+
+namespace Visions.stages
+{
+    /// <summary>
+    /// 拟合椭圆
+    /// </summary>
+    public class FitEllipse : CVStage
+    {
+        private string name = nameof(FitEllipse);
+        /// <summary>
+        /// 阶段名称
+        /// </summary>
+        [PropertyTools.DataAnnotations.DisplayName("步骤名称")]
+        public override string Name
+        {
+            get
+            {
+                return name;
+            }
+
+            set
+            {
+                UpdateProperty(ref name, value);
+            }
+        }
+        private string findname;
+        [PropertyTools.DataAnnotations.DisplayName("查找步骤")]
+        public string AttrFindName
+        {
+            get
+            {
+                return findname;
+            }
+
+            set
+            {
+                UpdateProperty(ref findname, value);
+            }
+        }
+        public override ClassStageEnum ClassStageEnum => ClassStageEnum.FitEllipse;
+
+
+        public override void Process(CVPipeline cVPipeline)
+        {
+            object contours;
+            // ll records where the input came from: a named stage gives one flat point list, the
+            // previous stage gives a list of contours, and the casts below depend on that.
+            bool ll = true;
+            if (AttrFindName==null||AttrFindName=="")
+            {
+                contours =  cVPipeline.Stages.IndexOf(this) - 1 >= 0 ? cVPipeline.Stages[cVPipeline.Stages.IndexOf(this) - 1].Result.GetModelValue("contours") : null;
+                ll = false;
+            }
+            else
+            {
+                contours = cVPipeline.GetWorkingObj(AttrFindName,"finalcontour");
+                ll = true;
+            }
+            if (contours != null)
+            {
+                RotatedRect rect;
+                Mat srcmat = cVPipeline.GetWorkingMat();
+                Mat mat = srcmat.Clone();
+                if (mat.Channels()<3)
+                {
+                    Cv2.CvtColor(mat, mat, ColorConversionCodes.GRAY2BGR);
+                }
+                rect = new RotatedRect();
+                if(ll)
+                {
+                    List<Point> pts = (List<Point>)contours;
+                    // FitEllipse needs at least five points.
+                    rect = Cv2.FitEllipse(pts);
+                    for (int i = 0; i < 4; i++)
+                    {
+                        Point p1 = rect.Points()[i];
+                        Point p2 = new Point();
+                        if (i == 3)
+                        {
+                            p2 = rect.Points()[0];
+                            
+                        }
+                        else
+                        {
+                            p2 = rect.Points()[i + 1];
+                        }
+                        Cv2.Line(mat, p1, p2, new Scalar(0, 255, 0), 1, LineTypes.AntiAlias);
+                        // The font scale is Cols/400 in integer division, so any image narrower
+                        // than 400 pixels gets a scale of 0.
+                        Cv2.PutText(mat, i.ToString(), rect.Points()[i], HersheyFonts.HersheyPlain,mat.Cols/400, new Scalar(230, 255, 0));
+                    }
+                }
+                else
+                {
+                    List<Point[]> pts = (List<Point[]>)contours;
+                    List<RotatedRect> rectcanditate = new List<RotatedRect>();
+                    RotatedRect tmprect = new RotatedRect();
+                    double z = 1;
+                    pts.ForEach(contour =>
+                    {
+                        tmprect = Cv2.FitEllipse(contour);
+                        
+                        // Because z never changes, every ellipse with a bounding-box height/width
+                        // ratio within 1 of 1 replaces the previous one, so the last such contour
+                        // wins.
+                        if(Math.Abs(tmprect.BoundingRect().Height * 1.0 / tmprect.BoundingRect().Width*1.0-1)<z)
+                        {
+                            rect = tmprect;
+                        }
+                    });
+                    
+                }
+                // This adds corners 2 and 3 and subtracts corners 0 and 1, giving twice the side
+                // direction; the printed value atan(height/width) is the absolute tilt of that
+                // side in degrees.
+                int width = rect.Points()[2].X + rect.Points()[3].X - (rect.Points()[0].X + rect.Points()[1].X);
+                int height = rect.Points()[2].Y + rect.Points()[3].Y - (rect.Points()[0].Y + rect.Points()[1].Y);
+                double atan = Math.Abs(Math.Atan(height * 1.0 / width));
+                Cv2.PutText(mat, (atan * 180 / Math.PI).ToString(), new Point(40, 60), HersheyFonts.HersheyPlain, mat.Cols / 400, new Scalar(230, 255, 0));
+                Result.SetModelValue("shape", rect);
+                Cv2.Circle(mat, new Point(rect.Center.X, rect.Center.Y), 2, new Scalar(0, 255, 0), -1);
+                Cv2.Ellipse(mat, rect, new Scalar(0, 255, 0), -1, LineTypes.Link8);
+                // The offset is taken from the image centre with Y pointing up; for example, a
+                // centre of (700, 400) in a 1280x960 image gives (60, 80).
+                Point offset = new Point(rect.Center.X - mat.Cols / 2, mat.Rows / 2 - rect.Center.Y);
+                // A centre with X or Y equal to 0 is treated as no result, and the offset is set
+                // to zero.
+                if (rect.Center.X==0||rect.Center.Y==0)
+                {
+                    offset.X = 0;
+                    offset.Y = 0;
+                }
+                // The angle is negated, then the size is truncated to whole pixels and the angle
+                // rounded to two decimals before the values are published.
+                rect.Angle = rect.Angle*-1;
+                rect.Size.Width = (int)rect.Size.Width;
+                rect.Size.Height = (int)rect.Size.Height;
+                rect.Angle = (float)Math.Round((decimal)rect.Angle, 2);
+                Result.SetModelValue("firstOffset", offset);
+                Result.SetModelValue("firstSize", rect.Size);
+                Result.SetModelValue("firstAngle", rect.Angle);
+                Cv2.PutText(mat, rect.Angle.ToString(), new Point(40, 30), HersheyFonts.HersheyPlain, mat.Cols / 400, new Scalar(230, 255, 0));
+                Result.Image = mat;
+            }
+            else
+            {
+                Result.SetModelValue("firstOffset", null);
+                Result.SetModelValue("firstSize",null);
+                Result.SetModelValue("firstAngle", null);
+            }
+        }
+    }
+}
