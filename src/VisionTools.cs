@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Reflection;
-using DataTypes.Converter;
 using DataTypes.Enums;
 using Newtonsoft.Json;
 using DataTypes;

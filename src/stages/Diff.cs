@@ -17,7 +17,7 @@ namespace Visions.stages
         /// state across runs; with shadow detection on, shadows come out as a grey level, not full
         /// white.
         /// </summary>
-        BackgroundSubtractorMOG2 mOG2 = BackgroundSubtractorMOG2.Create(varThreshold: 16,shadowDetection:true);
+        BackgroundSubtractorMOG2 mOG2 = BackgroundSubtractorMOG2.Create(varThreshold: 16,detectShadows:true);
         /// <summary>
         /// 阶段名称
         /// </summary>
@@ -44,7 +44,7 @@ namespace Visions.stages
             {
                 // Setting this property throws away the learned background and starts a new model
                 // with the same settings; the value assigned is ignored.
-                mOG2 = BackgroundSubtractorMOG2.Create(varThreshold: 16, shadowDetection: true);
+                mOG2 = BackgroundSubtractorMOG2.Create(varThreshold: 16, detectShadows: true);
             }
         }
         public override ClassStageEnum ClassStageEnum => ClassStageEnum.Diff;

@@ -80,21 +80,21 @@ namespace Visions.stages
                     rect = Cv2.FitEllipse(pts);
                     for (int i = 0; i < 4; i++)
                     {
-                        Point p1 = rect.Points()[i];
+                        Point p1 = (Point)rect.Points()[i];
                         Point p2 = new Point();
                         if (i == 3)
                         {
-                            p2 = rect.Points()[0];
+                            p2 = (Point)rect.Points()[0];
                             
                         }
                         else
                         {
-                            p2 = rect.Points()[i + 1];
+                            p2 = (Point)rect.Points()[i + 1];
                         }
                         Cv2.Line(mat, p1, p2, new Scalar(0, 255, 0), 1, LineTypes.AntiAlias);
                         // The font scale is Cols/400 in integer division, so any image narrower
                         // than 400 pixels gets a scale of 0.
-                        Cv2.PutText(mat, i.ToString(), rect.Points()[i], HersheyFonts.HersheyPlain,mat.Cols/400, new Scalar(230, 255, 0));
+                        Cv2.PutText(mat, i.ToString(), (Point)rect.Points()[i], HersheyFonts.HersheyPlain,mat.Cols/400, new Scalar(230, 255, 0));
                     }
                 }
                 else
@@ -120,8 +120,8 @@ namespace Visions.stages
                 // This adds corners 2 and 3 and subtracts corners 0 and 1, giving twice the side
                 // direction; the printed value atan(height/width) is the absolute tilt of that
                 // side in degrees.
-                int width = rect.Points()[2].X + rect.Points()[3].X - (rect.Points()[0].X + rect.Points()[1].X);
-                int height = rect.Points()[2].Y + rect.Points()[3].Y - (rect.Points()[0].Y + rect.Points()[1].Y);
+                int width = (int)(rect.Points()[2].X + rect.Points()[3].X - (rect.Points()[0].X + rect.Points()[1].X));
+                int height = (int)(rect.Points()[2].Y + rect.Points()[3].Y - (rect.Points()[0].Y + rect.Points()[1].Y));
                 double atan = Math.Abs(Math.Atan(height * 1.0 / width));
                 Cv2.PutText(mat, (atan * 180 / Math.PI).ToString(), new Point(40, 60), HersheyFonts.HersheyPlain, mat.Cols / 400, new Scalar(230, 255, 0));
                 Result.SetModelValue("shape", rect);

@@ -81,19 +81,19 @@ namespace Visions.stages
                 rect = Cv2.MinAreaRect(points);
                 for (int i = 0; i < 4; i++)
                 {
-                    Point p1 = rect.Points()[i];
+                    Point p1 = (Point)rect.Points()[i];
                     Point p2 = new Point();
                     if (i == 3)
                     {
-                        p2 = rect.Points()[0];
+                        p2 = (Point)rect.Points()[0];
 
                     }
                     else
                     {
-                        p2 = rect.Points()[i + 1];
+                        p2 = (Point)rect.Points()[i + 1];
                     }
                     Cv2.Line(mat, p1, p2, new Scalar(0, 255, 0), 1, linetype);
-                    Cv2.PutText(mat, i.ToString(), rect.Points()[i], HersheyFonts.HersheyPlain, mat.Cols / 400, new Scalar(230, 255, 0));
+                    Cv2.PutText(mat, i.ToString(), (Point)rect.Points()[i], HersheyFonts.HersheyPlain, mat.Cols / 400, new Scalar(230, 255, 0));
                 }
                 Result.SetModelValue("shape", rect);
                 Cv2.Circle(mat, new Point(rect.Center.X, rect.Center.Y), 2, new Scalar(0, 255, 0), -1);

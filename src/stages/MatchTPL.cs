@@ -2,6 +2,7 @@ using DataTypes.Enums;
 using OpenCvSharp;
 using PropertyTools.DataAnnotations;
 using System.ComponentModel;
+using DisplayNameAttribute = PropertyTools.DataAnnotations.DisplayNameAttribute;
 using System.IO;
 using System.Xml.Serialization;
 

@@ -4,6 +4,7 @@ using OpenCvSharp;
 using OpenCvSharp.Extensions;
 using PropertyTools.DataAnnotations;
 using System.ComponentModel;
+using DisplayNameAttribute = PropertyTools.DataAnnotations.DisplayNameAttribute;
 
 namespace Visions.stages
 {

@@ -2,6 +2,7 @@ using DataTypes.Enums;
 using OpenCvSharp;
 using PropertyTools.DataAnnotations;
 using System.ComponentModel;
+using DisplayNameAttribute = PropertyTools.DataAnnotations.DisplayNameAttribute;
 
 namespace Visions.stages
 {
@@ -55,7 +56,7 @@ namespace Visions.stages
             // The threshold is applied in place, so every output pixel is either 0 or 255. Values
             // above AttrThresHold fall on one side and the rest on the other. The thresholdType
             // chosen above decides which side becomes 255.
-            Cv2.Threshold(mat, mat, threshold: AttrThresHold,maxval:255,type: thresholdType);
+            Cv2.Threshold(mat, mat, thresh: AttrThresHold,maxval:255,type: thresholdType);
             if (mat != null)
             {
                 Result.Image = mat.Clone();
