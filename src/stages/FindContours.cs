@@ -174,6 +174,7 @@ namespace Visions.stages
                 }
                 // The count is always the number of kept contours, whatever the contour type.
                 Result.SetModelValue("count",finalcontours.Count);                
+                Result.SetModelValue("finalcontour", allcontoursPoint);
                 #endregion
             }
         }

@@ -55,7 +55,7 @@ namespace Visions.stages
             bool ll = true;
             if (AttrFindName==null||AttrFindName=="")
             {
-                contours =  cVPipeline.Stages.IndexOf(this) - 1 >= 0 ? cVPipeline.Stages[cVPipeline.Stages.IndexOf(this) - 1].Result.GetModelValue("contours") : null;
+                contours =  cVPipeline.Stages.IndexOf(this) - 1 >= 0 ? cVPipeline.Stages[cVPipeline.Stages.IndexOf(this) - 1].Result.GetModelValue("contour") : null;
                 ll = false;
             }
             else
