@@ -44,7 +44,8 @@ namespace OpenCvSharp.Extensions
             {
                 int rowBytes = src.Cols * src.Channels();
                 byte[] row = new byte[rowBytes];
-                for (int y = 0; y < src.Rows; y++)
+                int rows = src.Rows;
+                for (int y = 0; y < rows; y++)
                 {
                     Marshal.Copy(src.Ptr(y), row, 0, rowBytes);
                     Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, rowBytes);
