@@ -25,10 +25,6 @@ namespace OpenCvSharp.Extensions
                 case 4: format = PixelFormat.Format32bppArgb; break;
                 default: throw new NotSupportedException($"不支持的通道数{src.Channels()}");
             }
-            if (src.Depth() != MatType.CV_8U)
-            {
-                throw new NotSupportedException($"不支持的图像深度{src.Depth()}");
-            }
             Bitmap bitmap = new Bitmap(src.Cols, src.Rows, format);
             if (format == PixelFormat.Format8bppIndexed)
             {
