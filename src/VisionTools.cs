@@ -78,8 +78,8 @@ namespace Visions
             else
             {
                 decimal RMM = (RM + BoardAngle - LA) % 90;
-                // Folds the correction into about -45..45, e.g. 60 becomes 30.
-                if (RMM > 45) { RMM = 90 - RMM; }
+                // Folds the correction into about -45..45 by a whole 90, e.g. 60 becomes -30.
+                if (RMM > 45) { RMM = RMM - 90; }
                 else if (RMM < -45)
                 {
                     RMM = 90 + RMM;

@@ -107,12 +107,12 @@ namespace Visions.stages
                     {
                         tmprect = Cv2.FitEllipse(contour);
                         
-                        // Because z never changes, every ellipse with a bounding-box height/width
-                        // ratio within 1 of 1 replaces the previous one, so the last such contour
-                        // wins.
+                        // z holds the roundness of the best fit so far, so the roundest contour
+                        // (bounding-box height/width nearest 1, and within 1 of it) wins.
                         if(Math.Abs(tmprect.BoundingRect().Height * 1.0 / tmprect.BoundingRect().Width*1.0-1)<z)
                         {
                             rect = tmprect;
+                            z = Math.Abs(tmprect.BoundingRect().Height * 1.0 / tmprect.BoundingRect().Width*1.0-1);
                         }
                     });
                     

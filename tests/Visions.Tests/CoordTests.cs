@@ -20,7 +20,7 @@ namespace Visions.Tests
         [InlineData(60, false, 30)]
         [InlineData(30, true, -30)]
         [InlineData(60, true, 30)]
-        [InlineData(-60, true, 30)]
+        [InlineData(-60, true, -30)]
         public void AngleCorrectionOpenAndFolded(decimal va, bool sec, decimal angle)
         {
             Assert.Equal(angle, VisionTools.Coord(0, 0, va, 0, sec: sec).Angle);
