@@ -109,10 +109,11 @@ namespace Visions.stages
                         
                         // z holds the roundness of the best fit so far, so the roundest contour
                         // (bounding-box height/width nearest 1, and within 1 of it) wins.
-                        if(Math.Abs(tmprect.BoundingRect().Height * 1.0 / tmprect.BoundingRect().Width*1.0-1)<z)
+                        double r = Math.Abs(tmprect.BoundingRect().Height * 1.0 / tmprect.BoundingRect().Width*1.0-1);
+                        if(r<z)
                         {
                             rect = tmprect;
-                            z = Math.Abs(tmprect.BoundingRect().Height * 1.0 / tmprect.BoundingRect().Width*1.0-1);
+                            z = r;
                         }
                     });
                     
