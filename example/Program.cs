@@ -19,7 +19,7 @@ namespace Example
                 Stages = new List<CVStage>
                 {
                     new Org { ViewWidth = 1000, Order = 1 },
-                    new ThresHold { AttrThresHold = 125, Order = 2 },
+                    new ThresHold { AttrThresHold = 125, AttrInv = false, Order = 2 },
                     new FindContours { MaxArea = 200000, Order = 3 },
                     new FitRect { Order = 4 },
                 },

@@ -76,8 +76,8 @@ namespace Visions.stages
                 if(ll)
                 {
                     List<Point> pts = (List<Point>)contours;
-                    // FitEllipse needs at least five points.
-                    rect = Cv2.FitEllipse(pts);
+                    // FitEllipse needs at least five points; fewer leave rect empty, as no result.
+                    if (pts.Count >= 5) rect = Cv2.FitEllipse(pts);
                     for (int i = 0; i < 4; i++)
                     {
                         Point p1 = (Point)rect.Points()[i];
@@ -105,6 +105,8 @@ namespace Visions.stages
                     double z = 1;
                     pts.ForEach(contour =>
                     {
+                        // A contour of fewer than five points can't be fitted and is skipped.
+                        if (contour.Length < 5) return;
                         tmprect = Cv2.FitEllipse(contour);
                         
                         // z holds the roundness of the best fit so far, so the roundest contour

@@ -50,9 +50,9 @@ namespace Visions.stages
             // threshold acts on intensity.
             if (mat.Channels()>2)
             {
-                Cv2.CvtColor(mat, mat, ColorConversionCodes.RGB2GRAY);
+                Cv2.CvtColor(mat, mat, ColorConversionCodes.BGR2GRAY);
             }
-            ThresholdTypes thresholdType = AttrInv ?  ThresholdTypes.Binary : ThresholdTypes.BinaryInv;
+            ThresholdTypes thresholdType = AttrInv ?  ThresholdTypes.BinaryInv : ThresholdTypes.Binary;
             // The threshold is applied in place, so every output pixel is either 0 or 255. Values
             // above AttrThresHold fall on one side and the rest on the other. The thresholdType
             // chosen above decides which side becomes 255.

@@ -97,6 +97,43 @@ namespace Visions.Tests
             Assert.Same(pl.Stages.Single(s => s.Order == 11).Result, result);
         }
 
+        [Theory]
+        [InlineData(true, 0, 255)]
+        [InlineData(false, 255, 0)]
+        public void ThresHoldInvertSwitchPicksTheWhiteSide(bool inv, byte bright, byte dark)
+        {
+            var pl = Pipeline(new ThresHold { AttrInv = inv });
+            pl.WorkMat = new Mat(new Size(2, 1), MatType.CV_8UC1, Scalar.All(200));
+            pl.WorkMat.Set(0, 1, (byte)50);
+
+            pl.Process();
+
+            Assert.Equal(bright, pl.WorkMat.At<byte>(0, 0));
+            Assert.Equal(dark, pl.WorkMat.At<byte>(0, 1));
+        }
+
+        private static Point[] Ring(int cx, int cy, int rx, int ry) => Enumerable.Range(0, 36)
+            .Select(i => new Point(cx + rx * Math.Cos(i * Math.PI / 18), cy + ry * Math.Sin(i * Math.PI / 18))).ToArray();
+
+        [Fact]
+        public void FitEllipseSkipsContoursUnderFivePointsAndKeepsTheRoundest()
+        {
+            var source = new Blur { Enabled = false };
+            Point[] square = { new Point(300, 300), new Point(340, 300), new Point(340, 340), new Point(300, 340) };
+            source.Result.SetModelValue("contour", new List<Point[]> { square, Ring(100, 100, 40, 20), Ring(250, 150, 30, 30) });
+            source.Result.SetModelValue("finalcontour", square.ToList());
+            var fromPrevious = new FitEllipse { Order = 1 };
+            var pl = Pipeline(source, fromPrevious, new FitEllipse { Order = 2, AttrFindName = "Blur" });
+            pl.WorkMat = new Mat(new Size(400, 400), MatType.CV_8UC1, Scalar.Black);
+
+            var result = pl.Process();
+
+            var size = (Size2f)fromPrevious.Result.GetModelValue("firstSize");
+            Assert.InRange(size.Width, 58, 62);
+            Assert.InRange(size.Height, 58, 62);
+            Assert.Equal(new Size2f(0, 0), result.GetModelValue("firstSize"));
+        }
+
         [Fact]
         public void DrawContoursWithoutSourceThrowsAndProcessLogsAndGoesOn()
         {
