@@ -277,8 +277,8 @@ namespace Visions
 			});
 
 			// The result is from the enabled stage with the highest Order; if no stage is enabled
-			// this throws.
-			return Stages.Where(x=>x.Enabled).OrderBy(x=> x.Order).Last().Result;
+			// it is null.
+			return Stages.Where(x=>x.Enabled).OrderBy(x=> x.Order).LastOrDefault()?.Result;
 		}
 
 
@@ -341,7 +341,8 @@ namespace Visions
 				// display.
 				if (value.Width > 0)
 				{
-					IntPtr hBitmap1 = OpenCvSharp.Extensions.BitmapConverter.ToBitmap(value).GetHbitmap();
+					System.Drawing.Bitmap bitmap = OpenCvSharp.Extensions.BitmapConverter.ToBitmap(value);
+					IntPtr hBitmap1 = bitmap.GetHbitmap();
 					try
 					{
 						BMP = Imaging.CreateBitmapSourceFromHBitmap(hBitmap1, IntPtr.Zero, new System.Windows.Int32Rect(0, 0, 0, 0), System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
@@ -349,8 +350,9 @@ namespace Visions
 					finally
 					{
 						// The GDI handle from GetHbitmap must be freed by hand or each image leaks
-						// a GDI object.
+						// a GDI object; the bitmap it came from is freed too.
 						DeleteObject(hBitmap1);
+						bitmap.Dispose();
 					}
 				}
 

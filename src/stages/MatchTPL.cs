@@ -90,6 +90,13 @@ namespace Visions.stages
                 }
                 Cv2.MatchTemplate(baseMat, tplMat, g_result, this.templateMatchModes);
                 Cv2.MinMaxLoc(g_result, out double minVal, out double maxVal, out minLoc, out maxLoc);
+                // In the squared-difference modes the best match is the minimum, so its location is
+                // taken, and 1 - minVal as the score.
+                if (templateMatchModes == TemplateMatchModes.SqDiff || templateMatchModes == TemplateMatchModes.SqDiffNormed)
+                {
+                    maxLoc = minLoc;
+                    maxVal = 1 - minVal;
+                }
                 // The match rectangle sits at the best-score location and has the template's size.
                 rect = new OpenCvSharp.Rect(maxLoc, new OpenCvSharp.Size(tplMat.Cols, tplMat.Rows));//画图辅助
                 Cv2.Rectangle(showMat, rect, new Scalar(0, 255, 0),2);

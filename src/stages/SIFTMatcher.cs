@@ -82,7 +82,7 @@ namespace Visions.stages
 
 			KeyPoint[] keyPoints1 = new KeyPoint[0], keyPoints2= new KeyPoint[0];
 			Mat desc1 = new Mat(), desc2 = new Mat();
-			BFMatcher matcher = new BFMatcher(NormTypes.L2, false);
+			BFMatcher matcher = new BFMatcher(NormTypes.Hamming, false);
 
 			orb.DetectAndCompute(mat1, null, out keyPoints1,  desc1, false);
 			orb.DetectAndCompute(mat2, null, out keyPoints2, desc2, false);
@@ -99,7 +99,7 @@ namespace Visions.stages
 			
 			int hitcnt = 0;
 			float val = 0f;
-			for (int i = 0; i < matches.Length-1; i++)
+			for (int i = 0; i < matches.Length; i++)
 			{
 				 // Angle difference in degrees between matched keypoints; only differences inside
 				 // [MinAngle, MaxAngle] are averaged.
@@ -117,6 +117,8 @@ namespace Visions.stages
 			// run may remain in Obj.
 			if(hitcnt> 0)
 				Result.SetModelValue("Angle", sumV / hitcnt);
+			// The detector, the matcher and the Mats made in this run are native; free them each run.
+			orb.Dispose(); matcher.Dispose(); desc1.Dispose(); desc2.Dispose(); mat2.Dispose(); mat3.Dispose();
 
 		}
 	}
