@@ -123,9 +123,7 @@ namespace Visions
 		{
 			// Only the upper bound is checked; a negative index throws from the list indexer.
 			if (idx > (Stages.Count - 1)) return false;
-			bool ret = Stages[idx].setParam(parname, val);
-
-			return ret;
+			return Stages[idx].setParam(parname, val);
 		}
 
 		/// <summary>
@@ -316,8 +314,8 @@ namespace Visions
 		#region Fields
 
 		private Dictionary<string, object> obj = new Dictionary<string, object>();
-		private Mat mat1;
-		private long time1;
+		private Mat image;
+		private long processTime;
 		private System.Windows.Media.Imaging.BitmapSource bmp;
 
 		#endregion Fields
@@ -334,24 +332,24 @@ namespace Visions
 		/// <summary>
 		/// 图片输出
 		/// </summary>
-		public Mat Image { get => mat1; set
+		public Mat Image { get => image; set
 			{
-				UpdateProperty(ref mat1, value);
+				UpdateProperty(ref image, value);
 				// Assigning null throws here. Each assignment also builds a WPF bitmap for
 				// display.
 				if (value.Width > 0)
 				{
 					System.Drawing.Bitmap bitmap = OpenCvSharp.Extensions.BitmapConverter.ToBitmap(value);
-					IntPtr hBitmap1 = bitmap.GetHbitmap();
+					IntPtr hBitmap = bitmap.GetHbitmap();
 					try
 					{
-						BMP = Imaging.CreateBitmapSourceFromHBitmap(hBitmap1, IntPtr.Zero, new System.Windows.Int32Rect(0, 0, 0, 0), System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+						BMP = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, new System.Windows.Int32Rect(0, 0, 0, 0), System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
 					}
 					finally
 					{
 						// The GDI handle from GetHbitmap must be freed by hand or each image leaks
 						// a GDI object; the bitmap it came from is freed too.
-						DeleteObject(hBitmap1);
+						DeleteObject(hBitmap);
 						bitmap.Dispose();
 					}
 				}
@@ -378,7 +376,7 @@ namespace Visions
 		/// </summary>
 		public long ProcessTime
 		{
-			get => time1; set => UpdateProperty(ref time1, value);
+			get => processTime; set => UpdateProperty(ref processTime, value);
 		}
 
 		#endregion Properties
