@@ -50,18 +50,18 @@ namespace Visions.stages
         public override void Process(CVPipeline cVPipeline)
         {
             object contours;
-            // ll records where the input came from: a named stage gives one flat point list, the
-            // previous stage gives a list of contours, and the casts below depend on that.
-            bool ll = true;
+            // fromFindName records where the input came from: a named stage gives one flat point
+            // list, the previous stage gives a list of contours, and the casts below depend on that.
+            bool fromFindName = true;
             if (AttrFindName==null||AttrFindName=="")
             {
                 contours =  cVPipeline.Stages.IndexOf(this) - 1 >= 0 ? cVPipeline.Stages[cVPipeline.Stages.IndexOf(this) - 1].Result.GetModelValue("contour") : null;
-                ll = false;
+                fromFindName = false;
             }
             else
             {
                 contours = cVPipeline.GetWorkingObj(AttrFindName,"finalcontour");
-                ll = true;
+                fromFindName = true;
             }
             if (contours != null)
             {
@@ -73,7 +73,7 @@ namespace Visions.stages
                     Cv2.CvtColor(mat, mat, ColorConversionCodes.GRAY2BGR);
                 }
                 rect = new RotatedRect();
-                if(ll)
+                if(fromFindName)
                 {
                     List<Point> pts = (List<Point>)contours;
                     // FitEllipse needs at least five points; fewer leave rect empty, as no result.
@@ -100,22 +100,21 @@ namespace Visions.stages
                 else
                 {
                     List<Point[]> pts = (List<Point[]>)contours;
-                    List<RotatedRect> rectcanditate = new List<RotatedRect>();
                     RotatedRect tmprect = new RotatedRect();
-                    double z = 1;
+                    double bestOvality = 1;
                     pts.ForEach(contour =>
                     {
                         // A contour of fewer than five points can't be fitted and is skipped.
                         if (contour.Length < 5) return;
                         tmprect = Cv2.FitEllipse(contour);
                         
-                        // z holds the roundness of the best fit so far, so the roundest contour
-                        // (bounding-box height/width nearest 1, and within 1 of it) wins.
-                        double r = Math.Abs(tmprect.BoundingRect().Height * 1.0 / tmprect.BoundingRect().Width*1.0-1);
-                        if(r<z)
+                        // bestOvality holds the ovality (bounding-box height/width off 1) of the best
+                        // fit so far, so the roundest contour (ovality nearest 0, and under 1) wins.
+                        double ovality = Math.Abs(tmprect.BoundingRect().Height * 1.0 / tmprect.BoundingRect().Width*1.0-1);
+                        if(ovality<bestOvality)
                         {
                             rect = tmprect;
-                            z = r;
+                            bestOvality = ovality;
                         }
                     });
                     
