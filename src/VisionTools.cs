@@ -94,8 +94,7 @@ namespace Visions
             //        #LRB是原来的角度和目标角度之间的弧度差， 同时减去RAD的角度才是，元件需要修正的弧度
             double LRB = LRA + (double)location.Angle * Math.PI / 180;
             //        #距离不变， 通过角度计算x,y坐标
-            Location l1 = new Location(VX, VY);
-            decimal LRD = l1.Distance();
+            decimal LRD = new Location(VX, VY).Distance();
 
             location.Y = (decimal)Math.Sin(LRB) * LRD;
             location.X = (decimal)Math.Cos(LRB) * LRD;

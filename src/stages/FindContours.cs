@@ -93,9 +93,6 @@ namespace Visions.stages
         public override void Process(CVPipeline cVPipeline)
         {
             Mat mat = cVPipeline.GetWorkingMat();
-            Mat diffmat = mat.Clone();
-            // Subtracting the mat from itself gives an all-zero image the same size as the mat.
-            Cv2.Subtract(mat, mat, diffmat);
             #region 获取扣图区域Rect
             // count is the shorter side of the image; the default ROI is the centred square of
             // that size, for example 1280x960 gives a 960x960 square starting at (160, 0).
@@ -128,22 +125,21 @@ namespace Visions.stages
                 // Passing Roi.TopLeft as the offset gives the contour points in full-image
                 // coordinates, not ROI coordinates.
                 Cv2.FindContours(mat[Roi], out Point[][] contours, out HierarchyIndex[] hierarchy, RetrievalMode, CAM, Roi.TopLeft);
-                Mat tmp = mat.Clone();
-                tmp = tmp.CvtColor(ColorConversionCodes.GRAY2BGR);
+                Mat tmp = mat.CvtColor(ColorConversionCodes.GRAY2BGR);
                 Point[] max = { };
                 double mArea = 0;
-                double tmp1 = 0;
+                double area = 0;
                 hierarchy = null;
                 for (int i = 0; i < contours.Count(); i++)
                 {
-                    tmp1 = Cv2.ContourArea(contours[i]);
+                    area = Cv2.ContourArea(contours[i]);
                     // Both area limits are inclusive; with the defaults, only contours of 20 to
                     // 4000 square pixels are kept.
-                    if (tmp1 >= MinArea && tmp1<=MaxArea)
+                    if (area >= MinArea && area<=MaxArea)
                     {
-                        if (tmp1 > mArea)
+                        if (area > mArea)
                         {
-                            mArea = tmp1;
+                            mArea = area;
                             max = contours[i];
                         }
                         finalcontours.Add(contours[i]);

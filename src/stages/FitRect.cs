@@ -61,9 +61,8 @@ namespace Visions.stages
             }
             if (contours != null)
             {
-                Mat srcmat = cVPipeline.GetWorkingMat();
                 // The annotations are drawn on a copy of the "Org" image, not on the processed
-                // one; srcmat is read but never drawn on.
+                // one.
                 Mat mat = cVPipeline.GetWorkingMat("Org").Clone();
                 if (mat.Channels() < 3)
                 {

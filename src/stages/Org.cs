@@ -16,8 +16,6 @@ namespace Visions.stages
         [DisplayName("步骤名称")]
         public override string Name { get; set; } = "Org";
 
-        private string name;
-
         public override ClassStageEnum ClassStageEnum => ClassStageEnum.Org;
 
         private int viewWidth;
@@ -53,25 +51,16 @@ namespace Visions.stages
         public override void Process(CVPipeline cVPipeline)
         {
             Mat mat = cVPipeline.GetWorkingMat();
-            Mat OutMat = null;
             // An empty or missing input skips masking.
             if (mat != null && mat.Cols > 0 && mat.Rows > 0)
             {
-                int ew = mat.Cols < mat.Rows ? mat.Cols : mat.Rows;
                 Mat maskMat = mat.Clone();
                 // Subtracting the image from itself gives an all-zero mask with the input's size
                 // and type.
                 Cv2.Subtract(mat, mat, maskMat, null, -1);
-                OutMat = mat.Clone();
-                if (ew > ViewWidth)
-                {
-                    ew = ViewWidth;
-                }
                 // A filled white circle with diameter ViewWidth, centred on the image, marks the
                 // field of view in the mask.
                 Cv2.Circle(maskMat, new Point(maskMat.Cols / 2, maskMat.Rows / 2), ViewWidth / 2, new Scalar(255, 255, 255), -1);
-                // OutMat only receives the 1-pixel outline of the same circle.
-                Cv2.Circle(OutMat, new Point(maskMat.Cols / 2, maskMat.Rows / 2), ViewWidth / 2, new Scalar(255, 255, 255), 1);
                 // ANDing with the mask keeps the pixels inside the circle and sets everything
                 // outside it to zero, in place.
                 Cv2.BitwiseAnd(maskMat, mat, mat);

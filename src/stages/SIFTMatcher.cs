@@ -60,7 +60,7 @@ namespace Visions.stages
 		public override void Process(CVPipeline cVPipeline)
 		{
 			var mat1 = cVPipeline.GetWorkingMat();
-			Mat mat2 = new Mat();
+			Mat mat2;
 			if (IsTrain)
 			{
 				Cv2.ImWrite(ModelPath, mat1);
